@@ -9,8 +9,6 @@ using Microsoft.FSharp.Core;
 [CompilationMapping(SourceConstructFlags.SumType)]
 internal class message<T> {
   public static readonly message<T> Completed = new message<T>();
-  internal message() {
-  }
   public static message<T> NewAdd(IObserver<T> item) {
     return new Add(item);
   }
