@@ -4,7 +4,6 @@ using Microsoft.FSharp.Core;
 /// <summary>
 /// Keeps the last bufferSize values added, overwriting the oldest. A size of 0 keeps nothing.
 /// </summary>
-[Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
 internal class CircularBuffer<T> {
   public T[] items;

@@ -7,7 +7,6 @@ namespace ObservableOperators {
   /// A subject whose agent replays the last bufferSize values to each new subscriber, then
   /// passes on the live ones. Every call only posts a message to the agent.
   /// </summary>
-  [Serializable]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
   public class ReplaySubject<T> : IObserver<T>, IObservable<T> {
     internal FSharpMailboxProcessor<message<T>> agent;
