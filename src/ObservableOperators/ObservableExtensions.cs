@@ -99,17 +99,15 @@ namespace ObservableOperators {
       /// Merge(Merge(source, x), y), and an empty list returns source unchanged.
       /// </summary>
       public override IObservable<a> Invoke(IObservable<a> source, FSharpList<b> sources) {
-        var pat_match = sources;
-        if (pat_match.TailOrNull != null) {} else {
+        if (sources.TailOrNull == null) {
           return source;
         }
-        var pat_match_pat = pat_match;
-        var tl = pat_match_pat.TailOrNull;
-        var hd = pat_match_pat.HeadOrDefault;
-        var source_h = ObservableModule.Merge<a>(source, hd);
+        var tl = sources.TailOrNull;
+        var hd = sources.HeadOrDefault;
+        var merged = ObservableModule.Merge<a>(source, hd);
         // Recursion goes through the invoker to get a closure for the same type arguments. Each
         // remaining element adds one merge layer.
-        return FSharpFunc<IObservable<a>, FSharpList<b>>.InvokeFast<IObservable<a>>(((MergeDirectInvokerBase)merge).DirectInvoke<a,b>(),source_h,tl);
+        return FSharpFunc<IObservable<a>, FSharpList<b>>.InvokeFast<IObservable<a>>(((MergeDirectInvokerBase)merge).DirectInvoke<a,b>(),merged,tl);
       }
     }
     [Serializable]
