@@ -24,7 +24,7 @@ namespace ObservableOperators {
     }
     public IDisposable Subscribe(IObserver<T> observer) {
       agent.Post(message<T>.NewAdd(observer));
-      return new ReplaySubjectSubscriptions.ReplaySubscription<T> { @this = this, observer = observer };
+      return new ReplaySubjectSubscriptions.ReplaySubscription<T> { subject = this, observer = observer };
     }
   }
 }

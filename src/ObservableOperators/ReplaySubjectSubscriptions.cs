@@ -3,22 +3,19 @@ using System.Runtime.InteropServices;
 using Microsoft.FSharp.Core;
 
 namespace ObservableOperators {
-  using Microsoft.FSharp.Control;
   internal static class ReplaySubjectSubscriptions {
     [Serializable]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     [CompilationMapping(SourceConstructFlags.Closure)]
     internal sealed class ReplaySubscription<T> : IDisposable {
-      public ReplaySubject<T> @this;
+      public ReplaySubject<T> subject;
       public IObserver<T> observer;
       /// <summary>
       /// Unsubscribing is asynchronous. The Remove is only queued, so values already in the agent's
       /// queue can still reach this observer after Dispose returns.
       /// </summary>
       public void Dispose() {
-        message<T> arg0 = message<T>.NewRemove(observer);
-        FSharpMailboxProcessor<message<T>> arg00 = @this.agent;
-        arg00.Post(arg0);
+        subject.agent.Post(message<T>.NewRemove(observer));
       }
     }
   }
