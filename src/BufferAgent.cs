@@ -110,8 +110,8 @@ internal static class BufferAgent {
     /// Remove, Next and Add each end by re-entering the loop. Error and the final completed branch
     /// return without calling loop, so the agent receives no further messages after either one.
     /// </summary>
-    public override FSharpAsync<Unit> Invoke(message<a> inbox) {
-      var remove = inbox as message<a>.Remove;
+    public override FSharpAsync<Unit> Invoke(message<a> msg) {
+      var remove = msg as message<a>.Remove;
       if (remove != null) {
         var item = remove.item;
         // Removing an observer that is not in the list leaves the list unchanged. If the same
@@ -119,7 +119,7 @@ internal static class BufferAgent {
         subscribers.Remove(item);
         return Builder.ReturnFrom<Unit>(loop.Invoke(null));
       }
-      var next = inbox as message<a>.Next;
+      var next = msg as message<a>.Next;
       if (next != null) {
         var item = next.item;
         // Combine runs the For over subscribers first and then the delayed step. The buffer update
@@ -128,13 +128,13 @@ internal static class BufferAgent {
           new ObserverOnNextAsync<a>(Builder, item)),
             Builder.Delay<Unit>(new AddToBufferAndLoop<a>(buffer, loop, Builder, item)));
       }
-      var error = inbox as message<a>.Error;
+      var error = msg as message<a>.Error;
       if (error != null) {
         var item = error.item;
         return Builder.For<IObserver<a>>(subscribers,
           new ObserverOnErrorAsync<a>(Builder, item));
       }
-      var add = inbox as message<a>.Add;
+      var add = msg as message<a>.Add;
       if (add != null) {
         var item = add.item;
         // The observer is appended before replay. It therefore takes part in every later Next, and
