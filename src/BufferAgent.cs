@@ -18,16 +18,16 @@ internal static class BufferAgent {
   }
   [Serializable]
   internal class ObserverOnNextFunc<a> : FSharpFunc<a, Unit> {
-    public IObserver<a> objectArg;
-    internal ObserverOnNextFunc(IObserver<a> objectArg) {
-      this.objectArg = objectArg;
+    public IObserver<a> observer;
+    internal ObserverOnNextFunc(IObserver<a> observer) {
+      this.observer = observer;
     }
     /// <summary>
     /// Runs synchronously while a new subscriber is being added, once per buffered value, before
     /// the agent takes its next message.
     /// </summary>
     public override Unit Invoke(a arg00) {
-      objectArg.OnNext(arg00);
+      observer.OnNext(arg00);
       return null;
     }
   }

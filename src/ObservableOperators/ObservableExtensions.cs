@@ -11,31 +11,31 @@ namespace ObservableOperators {
     /// Adapts a delegate to an FSharpFunc. Invoke returns null as the F# unit value.
     /// </summary>
     internal class ActionToFSharpFunc<TSource> : FSharpFunc<TSource, Unit> {
-      public Action<TSource> objectArg;
-      internal ActionToFSharpFunc(Action<TSource> objectArg) {
-        this.objectArg = objectArg;
+      public Action<TSource> action;
+      internal ActionToFSharpFunc(Action<TSource> action) {
+        this.action = action;
       }
       public override Unit Invoke(TSource arg00) {
-        objectArg(arg00);
+        action(arg00);
         return null;
       }
     }
     internal class PredicateToFSharpFunc<TSource> : FSharpFunc<TSource, bool> {
-      public Func<TSource, bool> objectArg;
-      internal PredicateToFSharpFunc(Func<TSource, bool> objectArg) {
-        this.objectArg = objectArg;
+      public Func<TSource, bool> predicate;
+      internal PredicateToFSharpFunc(Func<TSource, bool> predicate) {
+        this.predicate = predicate;
       }
       public override bool Invoke(TSource arg00) {
-        return objectArg(arg00);
+        return predicate(arg00);
       }
     }
     internal class FuncToFSharpFunc<TSource, TResult> : FSharpFunc<TSource, TResult> {
-      public Func<TSource, TResult> objectArg;
-      internal FuncToFSharpFunc(Func<TSource, TResult> objectArg) {
-        this.objectArg = objectArg;
+      public Func<TSource, TResult> func;
+      internal FuncToFSharpFunc(Func<TSource, TResult> func) {
+        this.func = func;
       }
       public override TResult Invoke(TSource arg00) {
-        return objectArg(arg00);
+        return func(arg00);
       }
     }
     internal partial class SelectManyObserver<TSource, TCollection, TResult> : FSharpFunc<TSource, Unit> {
