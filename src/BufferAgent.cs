@@ -183,7 +183,7 @@ internal static class BufferAgent {
     /// Delay. The Delay means nothing runs until the async is started.
     /// </summary>
     public override FSharpAsync<Unit> Invoke(Unit unitVar0) {
-      var b = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder;
+      var b = ExtraTopLevelOperators.DefaultAsyncBuilder;
       return b.Delay<Unit>(new ReceiveLoop<a>(subscribers, buffer, inbox, this, b));
     }
   }
